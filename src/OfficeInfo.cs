@@ -281,7 +281,7 @@ namespace CalvaRo
 							// that fails to parse also leaves the enum at its zero value, so both
 							// feed the ghost-entry check below.
 							Enum.TryParse<AddInLoadBehavior>(addInKey.GetValue("LoadBehavior", 0).ToString(), out loadBehavior);
-							if (string.IsNullOrEmpty(friendlyName) && string.IsNullOrEmpty(description) && loadBehavior == AddInLoadBehavior.Default)
+							if (string.IsNullOrEmpty(friendlyName) && string.IsNullOrEmpty(description) && loadBehavior == AddInLoadBehavior.Unloaded)
 							{
 								// Registry keys are present, but they are disabled and have empty properties. These are "ghost" entries
 								continue;

@@ -15,6 +15,10 @@ namespace WUApiLib {
         uoUninstallation = 2
     }
 
+    [ComImport, TypeIdentifier, Guid("BE56A644-AF0E-4E0E-A311-C1D8E695CBFF")]
+    public interface IUpdateHistoryEntry {
+    }
+
     /// <summary>
     /// This interface declares only the members that are used, and each DispId has to match the
     /// type library.
@@ -49,5 +53,16 @@ namespace WUApiLib {
         /// </summary>
         [DispId(0x6002000D)]
         bool Online { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x6002000D)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0x6002000D)] [param: In] set; }
+    }
+
+    [ComImport, TypeIdentifier, Guid("816858A4-260D-4260-933A-2585F1ABC76B")]
+    public interface IUpdateSession {
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(0x60020004)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        IUpdateSearcher CreateUpdateSearcher();
+    }
+
+    [ComImport, Guid("816858A4-260D-4260-933A-2585F1ABC76B"), CoClass(typeof(UpdateSessionClass))]
+    public interface UpdateSession : IUpdateSession {
     }
 }

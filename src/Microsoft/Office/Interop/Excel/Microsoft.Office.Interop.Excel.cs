@@ -28,4 +28,12 @@ namespace Microsoft.Office.Interop.Excel {
         [DispId(199)]
         string Title { [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(199)] [return: MarshalAs(UnmanagedType.BStr)] get; }
     }
+
+    [ComImport, TypeIdentifier, Guid("000208D5-0000-0000-C000-000000000046"), InterfaceType((short) 2)]
+    public interface Application {
+        [DispId(0x225)]
+        AddIns AddIns { [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(0x225)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(0x12e)]
+        void Quit();
+    }
 }
