@@ -238,11 +238,16 @@ namespace CalvaRo
 			}
 			catch (COMException ex)
 			{
-				// Only COM and cast failures are caught, so a machine without a registered Excel
-				// still produces a report with an explanatory line instead of aborting.
+				// COM, cast and platform failures are caught (a runtime without COM throws
+				// PlatformNotSupportedException), so a machine without a registered Excel still
+				// produces a report with an explanatory line instead of aborting.
 				HandleException(ex);
 			}
 			catch (InvalidCastException ex)
+			{
+				HandleException(ex);
+			}
+			catch (PlatformNotSupportedException ex)
 			{
 				HandleException(ex);
 			}

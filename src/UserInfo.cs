@@ -87,9 +87,9 @@ namespace CalvaRo
         {
             get
             {
-                // The display name itself is the format string, so a name containing braces throws
-                // FormatException, and Name is used only if a placeholder is present.
-                return string.Format(CultureInfo.CurrentCulture,
+                // The UI language's display name and its culture name, for example "English (United
+                // States)" and "en-US".
+                return string.Format(CultureInfo.CurrentCulture, Strings.UserInfoLanguageInfo,
                     CultureInfo.CurrentUICulture.DisplayName, CultureInfo.CurrentUICulture.Name);
             }
         }
