@@ -55,7 +55,7 @@ namespace WUApiLib {
         bool Online { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x6002000D)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0x6002000D)] [param: In] set; }
     }
 
-    [ComImport, TypeIdentifier, Guid("816858A4-260D-4260-933A-2585F1ABC76B")]
+    [ComImport, TypeIdentifier, Guid("816858A4-260D-4260-933A-2585F1ABC76B"), InterfaceType((short) 2)]
     public interface IUpdateSession {
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x60020004)]
         [return: MarshalAs(UnmanagedType.Interface)]
