@@ -844,12 +844,12 @@ namespace CalvaRo
             var sb = new StringBuilder();
             sb.AppendLine(string.Format(Strings.SectionHeader, Strings.InstalledProgramsInfoInstalledUpdatesHeader)).AppendLine();
 
-            // If Windows Update Service is disabled, calling CreateUpdateSearcher() throws a UnauthorizedAccessException.
-            // https://support.microsoft.com/kb/3025126
-            var updateSearcher = new WUApiLib.UpdateSession().CreateUpdateSearcher();
-            updateSearcher.Online = false;
             try
             {
+                // If Windows Update Service is disabled, calling CreateUpdateSearcher() throws a UnauthorizedAccessException.
+                // https://support.microsoft.com/kb/3025126
+                var updateSearcher = new WUApiLib.UpdateSession().CreateUpdateSearcher();
+                updateSearcher.Online = false;
                 // Only the 100 most recent history entries are listed.
                 var history = updateSearcher.QueryHistory(0, 100);
                 var iteration = 0;
@@ -866,6 +866,10 @@ namespace CalvaRo
                 return sb.ToString();
             }
             catch (COMException)
+            {
+                return Strings.ErrorCheckingForWindowsUpdates;
+            }
+            catch (UnauthorizedAccessException)
             {
                 return Strings.ErrorCheckingForWindowsUpdates;
             }

@@ -179,18 +179,25 @@ namespace CalvaRo
             // first product found, and it returns null if none is registered.
             get
             {
-                // Queries the root\SecurityCenter2 namespace and retrieves the AntiVirusProduct class.
-                using (var antivirusInfo =
-                           new ManagementObjectSearcher(
-                               @"\\" + Environment.MachineName + @"\root\SecurityCenter2",
-                               "select displayName from AntiVirusProduct"))
+                try
                 {
-                    foreach (ManagementBaseObject baseObject in antivirusInfo.Get())
+                    // Queries the root\SecurityCenter2 namespace and retrieves the AntiVirusProduct class.
+                    using (var antivirusInfo =
+                               new ManagementObjectSearcher(
+                                   @"\\" + Environment.MachineName + @"\root\SecurityCenter2",
+                                   "select displayName from AntiVirusProduct"))
                     {
-                        return string.Format(
-                            CultureInfo.CurrentCulture, Strings.SystemInfoAntivirusInfo,
-                            baseObject.Properties["displayName"].Value);
+                        foreach (ManagementBaseObject baseObject in antivirusInfo.Get())
+                        {
+                            return string.Format(
+                                CultureInfo.CurrentCulture, Strings.SystemInfoAntivirusInfo,
+                                baseObject.Properties["displayName"].Value);
+                        }
                     }
+                }
+                catch (ManagementException)
+                {
+                    // The namespace is missing on server editions of Windows, which report no antivirus.
                 }
 
                 return null;
@@ -205,14 +212,13 @@ namespace CalvaRo
         /// </value>
         public static string UserAccountControlState
         {
-            // Returns null when the policy key is missing. When the key exists, EnableLUA is
-            // expected to be present, otherwise ToString is called on null.
+            // Returns null when the policy key or its EnableLUA value is missing.
             get
             {
                 using (RegistryKey userAccountControlKey =
                            Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System"))
                 {
-                    if (userAccountControlKey != null)
+                    if (userAccountControlKey?.GetValue("EnableLUA") != null)
                     {
                         // A value that does not parse leaves state at 0, which is reported as
                         // disabled. Any non-zero value counts as enabled.
@@ -294,9 +300,8 @@ namespace CalvaRo
                            Registry.CurrentUser.OpenSubKey(
                                @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings"))
                 {
-                    // Returns null when the key is missing. When the key exists, SecureProtocols
-                    // is expected to be present.
-                    if (protocolKey != null)
+                    // Returns null when the key or its SecureProtocols value is missing.
+                    if (protocolKey?.GetValue("SecureProtocols") != null)
                     {
                         int.TryParse(protocolKey.GetValue("SecureProtocols").ToString(), out int secureProtocol);
                         // Only the 0x800 bit of this bitmask is tested, and the other bits are

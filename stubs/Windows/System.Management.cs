@@ -1,5 +1,5 @@
-// Stand-in for System.Management (WMI) for builds off Windows: the two classes CalvaRo asks for,
-// Win32_ComputerSystem from this host and AntiVirusProduct, of which this host has none.
+// Stand-in for System.Management (WMI) for builds off Windows: Win32_ComputerSystem from this host,
+// which, like a server edition of Windows, has no root\SecurityCenter2 namespace for AntiVirusProduct.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -7,6 +7,13 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
+    public class ManagementException : Exception
+    {
+        public ManagementException(string message) : base(message)
+        {
+        }
+    }
+
     public class PropertyData
     {
         public object Value { get; set; }
@@ -70,15 +77,24 @@ namespace System.Management
 
     public class ManagementObjectSearcher : IDisposable
     {
+        private readonly string scope;
+
         private readonly string query;
 
         public ManagementObjectSearcher(string scope, string query)
         {
+            this.scope = scope;
             this.query = query;
         }
 
         public IEnumerable<ManagementBaseObject> Get()
         {
+            // The host's only namespace is root\cimv2.
+            if (!this.scope.EndsWith(@"\root\cimv2", StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ManagementException("Invalid namespace");
+            }
+
             return ManagementBaseObject.GetInstances(Regex.Match(this.query, @"\bfrom\s+(\w+)", RegexOptions.IgnoreCase).Groups[1].Value);
         }
 

@@ -156,6 +156,12 @@ namespace CalvaRo.Tests
                 Assert.Null(SystemInfo.UserAccountControlState);
                 Assert.Null(SystemInfo.SecureProtocolInfo);
 
+                // The keys without their values.
+                Registry.LocalMachine.CreateSubKey(uacKey).Dispose();
+                Registry.CurrentUser.CreateSubKey(tlsKey).Dispose();
+                Assert.Null(SystemInfo.UserAccountControlState);
+                Assert.Null(SystemInfo.SecureProtocolInfo);
+
                 TestData.Set(Registry.LocalMachine, uacKey, "EnableLUA", 0);
                 TestData.Set(Registry.CurrentUser, tlsKey, "SecureProtocols", 0x280);
                 Assert.Equal("User Account Control is disabled.", SystemInfo.UserAccountControlState);
