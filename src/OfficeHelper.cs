@@ -116,11 +116,11 @@ namespace CalvaRo
         {
             // Enum.GetValues returns members sorted by value, so list positions match enum values
             // only while those values run 0, 1, 2 without gaps.
-            Array foo = Enum.GetValues(typeof(OfficeAppType));
+            Array appTypes = Enum.GetValues(typeof(OfficeAppType));
 
-            List<ApplicationInfo> officeApps = new List<ApplicationInfo>(foo.Length);
+            List<ApplicationInfo> officeApps = new List<ApplicationInfo>(appTypes.Length);
 
-            foreach (OfficeAppType appType in foo)
+            foreach (OfficeAppType appType in appTypes)
             {
                 officeApps.Add(new ApplicationInfo()
                 {
@@ -219,34 +219,34 @@ namespace CalvaRo
 
             // The buffer is copied to unmanaged memory so PtrToStructure can map it onto the
             // sequential header layout. The memory is freed in finally even if marshalling throws.
-            IntPtr unmagedPnt = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IMAGE_DOS_HEADER)));
+            IntPtr unmanagedPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IMAGE_DOS_HEADER)));
             try
             {
-                Marshal.Copy(headerBytes, 0, unmagedPnt, Marshal.SizeOf(typeof(IMAGE_DOS_HEADER)));
-                dosHeader = (IMAGE_DOS_HEADER)Marshal.PtrToStructure(unmagedPnt, typeof(IMAGE_DOS_HEADER));
+                Marshal.Copy(headerBytes, 0, unmanagedPointer, Marshal.SizeOf(typeof(IMAGE_DOS_HEADER)));
+                dosHeader = (IMAGE_DOS_HEADER)Marshal.PtrToStructure(unmanagedPointer, typeof(IMAGE_DOS_HEADER));
             }
             finally
             {
-                Marshal.FreeHGlobal(unmagedPnt);
+                Marshal.FreeHGlobal(unmanagedPointer);
             }
 
             TargetPlatform platform = TargetPlatform.Unknown;
 
-            unmagedPnt = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IMAGE_NT_HEADERS32)));
+            unmanagedPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IMAGE_NT_HEADERS32)));
 
             try
             {
                 // e_lfanew is the file offset of the NT headers. It is used directly as an index
                 // into the 4096-byte buffer.
-                Marshal.Copy(headerBytes, dosHeader.e_lfanew, unmagedPnt, Marshal.SizeOf(typeof(IMAGE_NT_HEADERS32)));
+                Marshal.Copy(headerBytes, dosHeader.e_lfanew, unmanagedPointer, Marshal.SizeOf(typeof(IMAGE_NT_HEADERS32)));
                 // FileHeader.Machine sits at the same offset in 32-bit and 64-bit images, so the
                 // 32-bit layout is enough to read it.
-                IMAGE_NT_HEADERS32 header = (IMAGE_NT_HEADERS32)Marshal.PtrToStructure(unmagedPnt, typeof(IMAGE_NT_HEADERS32));
+                IMAGE_NT_HEADERS32 header = (IMAGE_NT_HEADERS32)Marshal.PtrToStructure(unmanagedPointer, typeof(IMAGE_NT_HEADERS32));
                 platform = (TargetPlatform)header.FileHeader.Machine;
             }
             finally
             {
-                Marshal.FreeHGlobal(unmagedPnt);
+                Marshal.FreeHGlobal(unmanagedPointer);
             }
 
 
