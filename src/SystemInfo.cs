@@ -25,7 +25,7 @@ namespace CalvaRo
         /// OfficeAppType member needs an entry here, or the lookup in GetProcessMemoryUsageInfo
         /// throws KeyNotFoundException.
         /// </summary>
-        private static readonly Dictionary<string, string> appProperties = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> appProcessNames = new Dictionary<string, string>
                                                                                {
                                                                                        { "Excel", "excel" },
                                                                                        { "Word", "winword" },
@@ -381,7 +381,7 @@ namespace CalvaRo
         {
             double memoryTotalSpace = 0;
             // The enum name selects the process name, for example Word selects "winword".
-            Process[] processes = Process.GetProcessesByName(appProperties[officeAppType.ToString()]);
+            Process[] processes = Process.GetProcessesByName(appProcessNames[officeAppType.ToString()]);
             var processMemorySpaceUsedSummary = new StringBuilder();
 
             processMemorySpaceUsedSummary.AppendLine(string.Format(CultureInfo.CurrentCulture, Strings.SystemInfoProcessMemoryInfoHeader, officeAppType));
@@ -438,58 +438,57 @@ namespace CalvaRo
         /// </summary>
         private static string CheckFor45DotVersion(int releaseKey)
         {
-            int result = releaseKey;
-            if (result >= 533320)
+            if (releaseKey >= 533320)
             {
                 return "4.8.1 or later";
             }
 
-            if (result >= 528040)
+            if (releaseKey >= 528040)
             {
                 return "4.8 or later";
             }
 
-            if (result >= 461808)
+            if (releaseKey >= 461808)
             {
                 return "4.7.2 or later";
             }
 
-            if (result >= 461308)
+            if (releaseKey >= 461308)
             {
                 return "4.7.1 or later";
             }
 
-            if (result >= 460798)
+            if (releaseKey >= 460798)
             {
                 return "4.7 or later";
             }
 
-            if (result >= 394802)
+            if (releaseKey >= 394802)
             {
                 return "4.6.2 or later";
             }
 
-            if (result >= 394254)
+            if (releaseKey >= 394254)
             {
                 return "4.6.1 or later";
             }
 
-            if (result >= 393295)
+            if (releaseKey >= 393295)
             {
                 return "4.6 or later";
             }
 
-            if (result >= 379893)
+            if (releaseKey >= 379893)
             {
                 return "4.5.2 or later";
             }
 
-            if (result >= 378675)
+            if (releaseKey >= 378675)
             {
                 return "4.5.1 or later";
             }
 
-            if (result >= 373389)
+            if (releaseKey >= 373389)
             {
                 return "4.5 or later";
             }
