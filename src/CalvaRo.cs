@@ -353,8 +353,8 @@ namespace CalvaRo
                         .OrderByDescending(f => f.LastWriteTime).FirstOrDefault();
 
                 // This is assigned as a side effect of enumerating. It therefore holds a value
-                // only after the local function has run, and that run happens before line 337
-                // reads it.
+                // only after the local function has run, and that run happens before the return
+                // at the end of this method reads it.
                 updaterTraceFilePath = Path.Combine(directoryInfo.FullName, "AdaptiveProductUpdaterTrace.xml");
                 // Null entries are dropped, so the result holds zero, one or two logs.
                 return new[] { bundleLog, msiLog }.Where(l => l != null);

@@ -8,7 +8,7 @@ using Xunit;
 namespace CalvaRo.Tests
 {
     /// <summary>
-    /// Jobs 6 to 8 through ApplicationData, and the package rules they rest on.
+    /// Logging, installation logs and the problem file through ApplicationData, and the package rules they rest on.
     /// </summary>
     [Collection("Registry")]
     public class ApplicationDataTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace CalvaRo.Tests
 {
     /// <summary>
-    /// Jobs 1 to 5: the wizard as Program builds it, used through its pages and buttons.
+    /// The wizard as Program builds it, used through its pages and buttons.
     /// </summary>
     [Collection("Registry")]
     public class WizardTests
